@@ -1,11 +1,8 @@
 // The Unity host's part: builds the lobby scene with the inspector's wiring, runs frames about 60 a second,
 // turns typed commands into the scene's button clicks and prints the screen whenever it changes.
-using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Linq;
 using System.Text;
-using System.Threading;
 using Steamworks;
 using TMPro;
 using UnityEngine;

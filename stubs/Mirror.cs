@@ -1,16 +1,11 @@
 // Stand-in for Mirror, with TCP on 127.0.0.1 in place of a Steam peer-to-peer transport: the host listens at the
 // port from the setting MIRROR_PORT (default 7777) and clients connect there, whatever networkAddress holds.
-using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace Mirror;

@@ -1,10 +1,6 @@
 // Stand-in for Steamworks.NET, the Steam client and Steam's lobby servers. Each running copy is one Steam user,
 // named by the setting STEAM_PERSONA (default: the system user's name). The copies on this machine share users
 // and lobbies through the folder in the setting STEAM_STANDIN_DIR (default: steam-standin in the temp folder).
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 
 namespace Steamworks;
 

@@ -1,9 +1,6 @@
 // Stand-in for the Unity engine: a scene of GameObjects and components that StandIn.Frame runs frame by frame.
 // Nothing is rendered, OnGUI is not drawn and no scene is loaded.
-using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine;
