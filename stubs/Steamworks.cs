@@ -141,7 +141,8 @@ public static class SteamMatchmaking
     public static void LeaveLobby(CSteamID steamIDLobby)
     {
         joined.Remove(steamIDLobby);
-        var rest = Members(steamIDLobby).Where(m => m != SteamUser.GetSteamID().ToString()).ToArray();
+        var me = SteamUser.GetSteamID().ToString();
+        var rest = Members(steamIDLobby).Where(m => m != me).ToArray();
         if (rest.Length > 0) File.WriteAllLines(Lobby(steamIDLobby, "members"), rest);
         else if (Directory.Exists(Lobby(steamIDLobby))) Directory.Delete(Lobby(steamIDLobby), true);
     }
