@@ -297,14 +297,15 @@ public class NetworkRoomManager : NetworkManager
     static string[] Values(GameObject player) =>
         SyncVars(player).Select(v => Convert.ToString(v.field.GetValue(v.behaviour), CultureInfo.InvariantCulture)).ToArray();
 
-    // Sets the values, then runs the hooks of those that changed with the old and the new value.
+    // Sets the values that changed, then runs their hooks with the old and the new value.
     static void Sync(GameObject player, string[] before, string[] after, bool hooks)
     {
         var vars = SyncVars(player);
+        var changed = Enumerable.Range(0, vars.Length).Where(i => before[i] != after[i]).ToList();
         object Value(int i, string text) => Convert.ChangeType(text, vars[i].field.FieldType, CultureInfo.InvariantCulture);
-        for (int i = 0; i < vars.Length; i++) vars[i].field.SetValue(vars[i].behaviour, Value(i, after[i]));
-        for (int i = 0; i < vars.Length; i++)
-            if (hooks && before[i] != after[i] && vars[i].field.GetCustomAttribute<SyncVarAttribute>().hook is { } hook)
+        changed.ForEach(i => vars[i].field.SetValue(vars[i].behaviour, Value(i, after[i])));
+        foreach (int i in changed)
+            if (hooks && vars[i].field.GetCustomAttribute<SyncVarAttribute>().hook is { } hook)
                 vars[i].behaviour.GetType().GetMethod(hook, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Invoke(vars[i].behaviour, new[] { Value(i, before[i]), Value(i, after[i]) });
     }
