@@ -28,6 +28,11 @@ public class CustomPlayerUI : MonoBehaviour
         imageLoaded = Callback<AvatarImageLoaded_t>.Create(OnImageLoaded);
     }
 
+    void OnDestroy()
+    {
+        imageLoaded?.Dispose();
+    }
+
     public void SetLocalPlayer()
     {
     }

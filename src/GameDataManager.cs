@@ -12,19 +12,19 @@ public class GameDataManager : NetworkBehaviour
 
     private void Awake()
     {
-        // The first instance becomes the singleton. The object survives scene loads, and its list
-        // goes with it.
+        // The first instance becomes the singleton. Only that object survives scene loads, and its list
+        // goes with it; a later copy goes with its scene.
         if (singleton == null)
         {
             singleton = this;
+            DontDestroyOnLoad(gameObject);
         }
-
-        DontDestroyOnLoad(gameObject);
     }
 
     public void AddPlayerToList(GameObject player)
     {
-        playerList.Add(player);
+        // A new list: a SyncVar is sent only when it is assigned, not when its contents change.
+        playerList = new List<GameObject>(playerList) { player };
     }
 
 }

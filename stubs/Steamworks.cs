@@ -23,15 +23,18 @@ public struct AvatarImageLoaded_t { public CSteamID m_steamID; public int m_iIma
 
 public enum ELobbyType { k_ELobbyTypePrivate, k_ELobbyTypeFriendsOnly, k_ELobbyTypePublic, k_ELobbyTypeInvisible }
 
-public class Callback<T>
+public class Callback<T> : IDisposable
 {
     static readonly List<Action<T>> registered = new List<Action<T>>();
+    Action<T> func;
 
     public static Callback<T> Create(Action<T> func)
     {
         registered.Add(func);
-        return new Callback<T>();
+        return new Callback<T> { func = func };
     }
+
+    public void Dispose() => registered.Remove(func);
 
     internal static void Post(T result) => SteamAPI.asked.Add(() => registered.ToList().ForEach(func => func(result)));
 }

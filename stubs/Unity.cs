@@ -256,6 +256,7 @@ public static class StandIn
         if (obj is not GameObject g) return;
         GameObject.all.Remove(g);
         g.transform.parent?.children.Remove(g.transform);
+        g.components.OfType<MonoBehaviour>().Where(m => m.awoken).ToList().ForEach(m => Send(m, "OnDestroy"));
         g.components.ForEach(c => c.destroyed = true);
         invokes.RemoveAll(i => i.target.destroyed);
         foreach (Transform child in g.transform) Kill(child.gameObject);
