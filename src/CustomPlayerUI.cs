@@ -103,14 +103,9 @@ public class CustomPlayerUI : MonoBehaviour
     private void OnImageLoaded(AvatarImageLoaded_t callback)
     {
         // Ignore avatars that belong to other players' rows.
-        if (callback.m_steamID.m_SteamID == (ulong)playerSteamId)
+        if (callback.m_steamID.m_SteamID == playerSteamId)
         {
             profilePic.texture = GetSteamImageAsTexture(callback.m_iImage);
-            return;
-        }
-        else
-        {
-            return;
         }
     }
 
