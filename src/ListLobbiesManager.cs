@@ -50,11 +50,11 @@ public class ListLobbiesManager : MonoBehaviour
             if (lobbyIDs[i].m_SteamID == result.m_ulSteamIDLobby)
             {
                 GameObject createdLobbyItem = Instantiate(lobbyDataItemPrefab);
-                createdLobbyItem.GetComponent<LobbyDataEntry>().lobbyId = (CSteamID)lobbyIDs[i].m_SteamID;
+                createdLobbyItem.GetComponent<LobbyDataEntry>().lobbyId = lobbyIDs[i];
 
                 // Missing metadata comes back as an empty string, which LobbyDataEntry shows as
                 // Empty.
-                createdLobbyItem.GetComponent<LobbyDataEntry>().lobbyName = SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "name");
+                createdLobbyItem.GetComponent<LobbyDataEntry>().lobbyName = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "name");
 
                 createdLobbyItem.GetComponent<LobbyDataEntry>().SetLobbyData();
                 createdLobbyItem.transform.SetParent(lobbyListContent.transform);
